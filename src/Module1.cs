@@ -10,16 +10,17 @@ using CrtImplementationDetails;
 #region External
 internal partial class Module1
 {
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void FreeNativeBlock(void* block);
 
+    [DllImport("MSVCR100.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* AllocNativeBlock(uint size);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* LocalFree(void* hMem);
@@ -46,16 +47,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, char* lpBuffer, uint nSize, sbyte** Arguments);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "GetLastError", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern uint GetLastError();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int WideCharToMultiByte(uint CodePage, uint dwFlags, char* lpWideCharStr, int cchWideChar, sbyte* lpMultiByteStr, int cchMultiByte, sbyte* lpDefaultChar, int* lpUsedDefaultChar);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "DestroyStyleString", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void DestroyStyleString(std.NativeString* str);
@@ -64,12 +66,12 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.NativeString* ConstructStyleString(std.NativeString* str, sbyte* text);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCR100.dll", EntryPoint = "DestroyExceptionObject", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void DestroyExceptionObject(std.exception* ex);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCR100.dll", EntryPoint = "CopyExceptionObject", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.exception* CopyExceptionObject(std.exception* ex, std.exception* other);
@@ -110,12 +112,12 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.ShortcutKeyIteratorBase* AssignShortcutKeyIterator(std.ShortcutKeyIteratorBase* iterator, std.ShortcutKeyIteratorBase* other);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "wcsncpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern char* wcsncpy(char* destination, char* source, uint count);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "strncpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern sbyte* strncpy(sbyte* destination, sbyte* source, uint count);
@@ -124,17 +126,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern sbyte* GetStyleStringData(std.NativeString* str);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "lstrcmpW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int lstrcmpW(char* lpString1, char* lpString2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "lstrcpyW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern char* lstrcpyW(char* lpString1, char* lpString2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCR100.dll", EntryPoint = "GetExceptionMessage", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern sbyte* GetExceptionMessage(std.exception* ex);
@@ -147,27 +149,27 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int MessageBox(HWND__* hWnd, char* lpText, char* lpCaption, uint uType);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void __CxxUnregisterExceptionObject(void* exceptionObject, int state);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int __CxxDetectRethrow(void* exceptionPointers);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int __CxxExceptionFilter(void* exceptionPointers, void* type, int flags, void* handler);
@@ -176,21 +178,22 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.NativeHandle* ConstructString(std.NativeHandle* str);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "SendMessageA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam);
 
+    [DllImport("USER32.dll", EntryPoint = "SendMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int SendMessage(HWND__* hWnd, uint Msg, uint wParam, int lParam);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "delete", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void delete(void* block);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "SendMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int SendMessageW(HWND__* hWnd, uint Msg, uint wParam, int lParam);
@@ -212,82 +215,82 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe extern bool IsStringEmpty(std.NativeHandle* str);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "DestroyMenu", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DestroyMenu(HMENU__* hMenu);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "InsertMenuW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int InsertMenuW(HMENU__* hMenu, uint uPosition, uint uFlags, uint uIDNewItem, char* lpNewItem);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "CreatePopupMenu", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HMENU__* CreatePopupMenu();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "_wcsicmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int _wcsicmp(char* left, char* right);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetMenuItemCount", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetMenuItemCount(HMENU__* hMenu);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetMenu", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HMENU__* GetMenu(HWND__* hWnd);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "DeleteMenu", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DeleteMenu(HMENU__* hMenu, uint uPosition, uint uFlags);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetMenuItemInfoW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetMenuItemInfoW(HMENU__* hMenu, uint uItem, int fByPosition, tagMENUITEMINFOW* lpmii);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "AppendMenuW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int AppendMenuW(HMENU__* hMenu, uint uFlags, uint uIDNewItem, char* lpNewItem);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "ReleaseDC", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int ReleaseDC(HWND__* hWnd, HDC__* hDC);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "DeleteDC", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DeleteDC(HDC__* hdc);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "BitBlt", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int BitBlt(HDC__* hdc, int x, int y, int cx, int cy, HDC__* hdcSrc, int x1, int y1, uint rop);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "CreateCompatibleBitmap", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HBITMAP__* CreateCompatibleBitmap(HDC__* hdc, int cx, int cy);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetDC", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HDC__* GetDC(HWND__* hWnd);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "SelectObject", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* SelectObject(HDC__* hdc, void* h);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "CreateCompatibleDC", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HDC__* CreateCompatibleDC(HDC__* hdc);
@@ -296,21 +299,22 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetObject(void* h, int c, void* pv);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("GDI32.dll", EntryPoint = "DeleteObject", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DeleteObject(void* ho);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "SetFocus", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HWND__* SetFocus(HWND__* hWnd);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "new", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* @new(uint size);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "ConstructStringStoreList", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.StringStoreList* ConstructStringStoreList(std.StringStoreList* list);
@@ -356,57 +360,57 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.StringStoreListIteratorBase* AssignStringStoreIterator(std.StringStoreListIteratorBase* iterator, std.StringStoreListIteratorBase* other);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "MoveWindow", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int MoveWindow(HWND__* hWnd, int X, int Y, int nWidth, int nHeight, int bRepaint);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "DefWindowProcW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DefWindowProcW(HWND__* hWnd, uint Msg, uint wParam, int lParam);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetWindowLongW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetWindowLongW(HWND__* hWnd, int nIndex);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetParent", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HWND__* GetParent(HWND__* hWnd);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "SetParent", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HWND__* SetParent(HWND__* hWndChild, HWND__* hWndNewParent);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "SetWindowLongW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int SetWindowLongW(HWND__* hWnd, int nIndex, int dwNewLong);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "CreateWindowExW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HWND__* CreateWindowExW(uint dwExStyle, char* lpClassName, char* lpWindowName, uint dwStyle, int X, int Y, int nWidth, int nHeight, HWND__* hWndParent, HMENU__* hMenu, HINSTANCE__* hInstance, void* lpParam);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetWindowRect", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetWindowRect(HWND__* hWnd, tagRECT* lpRect);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "UnregisterClassW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int UnregisterClassW(char* lpClassName, HINSTANCE__* hInstance);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "RegisterClassExW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern ushort RegisterClassExW(tagWNDCLASSEXW* windowClass);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "GetModuleHandleW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HINSTANCE__* GetModuleHandleW(char* lpModuleName);
@@ -456,15 +460,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.NativeString* AssignStyleString(std.NativeString* str, std.NativeString* other);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "AssignStyleString", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.NativeString* AssignStyleString(std.NativeString* str, sbyte* text);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "ConstructStyleString", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.NativeString* ConstructStyleString(std.NativeString* str);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "LoadIconW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HICON__* LoadIconW(HINSTANCE__* hInstance, char* lpIconName);
@@ -498,6 +504,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void PopOutputItem(std.OutputItemList* list);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "ConstructOutputStyleList", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.OutputStyleList* ConstructOutputStyleList(std.OutputStyleList* list);
@@ -506,14 +513,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void DestroyOutputStyleList(std.OutputStyleList* list);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "GetOutputStyleListBegin", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.OutputStyleListIterator* GetOutputStyleListBegin(std.OutputStyleList* list, std.OutputStyleListIterator* result);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "GetOutputStyleListEnd", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.OutputStyleListIterator* GetOutputStyleListEnd(std.OutputStyleList* list, std.OutputStyleListIterator* result);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "AddOutputStyle", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void AddOutputStyle(std.OutputStyleList* list, NppSharp.OutputStyleRec** style);
@@ -522,14 +532,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void ClearOutputStyleList(std.OutputStyleList* list);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "GetOutputStyle", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern NppSharp.OutputStyleRec** GetOutputStyle(std.OutputStyleListIterator* iterator);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "NextOutputStyle", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.OutputStyleListIterator* NextOutputStyle(std.OutputStyleListIterator* iterator);
 
+    [DllImport("MSVCP100.dll", EntryPoint = "OutputStyleIteratorsEqual", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -556,27 +569,27 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.OutputStyleListIteratorBase* AssignOutputStyleIterator(std.OutputStyleListIteratorBase* iterator, std.OutputStyleListIteratorBase* other);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "TrackPopupMenu", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int TrackPopupMenu(HMENU__* hMenu, uint uFlags, int x, int y, int nReserved, HWND__* hWnd, tagRECT* prcRect);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "ShowWindow", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int ShowWindow(HWND__* hWnd, int nCmdShow);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "GetClientRect", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int GetClientRect(HWND__* hWnd, tagRECT* lpRect);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "LoadCursorW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern HICON__* LoadCursorW(HINSTANCE__* hInstance, char* lpCursorName);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("USER32.dll", EntryPoint = "DestroyWindow", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int DestroyWindow(HWND__* hWnd);
@@ -585,7 +598,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "_amsg_exit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _amsg_exit(int code);
@@ -594,77 +607,77 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint dwMilliseconds);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _cexit();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCP100.dll", EntryPoint = "IncrementFacetRef", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void IncrementFacetRef(std.locale.facet* facet);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCP100.dll", EntryPoint = "DecrementFacetRef", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.locale.facet* DecrementFacetRef(std.locale.facet* facet);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("MSVCR100.dll", EntryPoint = "_CxxThrowException", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "memmove", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* memmove(void* destination, void* source, uint count);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCP100.dll", EntryPoint = "__ExceptionPtrCopy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void __ExceptionPtrCopy(void* destination, void* source);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCP100.dll", EntryPoint = "ThrowLengthError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void ThrowLengthError(sbyte* message);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCP100.dll", EntryPoint = "EnterLocaleLock", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void EnterLocaleLock(int kind);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCP100.dll", EntryPoint = "LeaveLocaleLock", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void LeaveLocaleLock(int kind);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCP100.dll", EntryPoint = "ThrowOutOfRange", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void ThrowOutOfRange(sbyte* message);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("MSVCR100.dll", EntryPoint = "CopyExceptionObject", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern std.exception* CopyExceptionObject(std.exception* ex, sbyte** message);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe extern void* memcpy(void* destination, void* source, uint count);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("MSVCR100.dll", EntryPoint = "terminate", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void terminate();
@@ -691,10 +704,10 @@ internal partial class Module1
     internal static uint __exit_list_size_app_domain;
     
     [System.Runtime.CompilerServices.FixedAddressValueType()]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe void* __onexitbegin_app_domain;
     
     [System.Runtime.CompilerServices.FixedAddressValueType()]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe void* __onexitend_app_domain;
     
     [System.Runtime.CompilerServices.FixedAddressValueType()]
     internal static unsafe void* handleValue;
@@ -2129,7 +2142,7 @@ internal partial class Module1
     }
     
     [SecurityCritical]
-    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void** __ponexitend_e, void** __ponexitbegin_e)
     {
         bool flag = true;
         delegate*<void> registered = null;
@@ -2145,8 +2158,8 @@ internal partial class Module1
             {
                 try
                 {
-                    delegate*<void>* _Ptr = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-                    delegate*<void>* voidPointer1 = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+                    void** _Ptr = (void**)DecodePointer(*__ponexitbegin_e);
+                    void** voidPointer1 = (void**)DecodePointer(*__ponexitend_e);
                     // The used size is the byte distance between the decoded end and begin
                     // pointers; shifting right by 2 turns it into a slot count of 4-byte entries.
                     int num1 = (int)((byte*)voidPointer1 - (byte*)_Ptr);
@@ -2172,8 +2185,8 @@ internal partial class Module1
                             IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(size + num2)));
                             // The end pointer is rebuilt from the saved byte offset because the
                             // reallocation may move the block.
-                            voidPointer1 = (delegate*<void>*)((byte*)grown.ToPointer() + num1);
-                            _Ptr = (delegate*<void>*)grown.ToPointer();
+                            voidPointer1 = (void**)((byte*)grown.ToPointer() + num1);
+                            _Ptr = (void**)grown.ToPointer();
                             uint num3 = *__pexit_list_size;
                             uint num4;
                             // The slot count grows by the same amount, capped at 512 slots, which
@@ -2194,8 +2207,8 @@ internal partial class Module1
                             // that also fails, the outer handler swallows it and the function
                             // returns -1 because nothing was registered.
                             IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
-                            voidPointer1 = (delegate*<void>*)((byte*)grown.ToPointer() + num1);
-                            _Ptr = (delegate*<void>*)grown.ToPointer();
+                            voidPointer1 = (void**)((byte*)grown.ToPointer() + num1);
+                            _Ptr = (void**)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;
                         }
                     }
@@ -2204,8 +2217,8 @@ internal partial class Module1
                     // use; any reader that uses them raw sees scrambled addresses.
                     voidPointer1 = voidPointer1 + 1;
                     registered = func;
-                    *__ponexitbegin_e = (delegate*<void>*)EncodePointer(_Ptr);
-                    *__ponexitend_e = (delegate*<void>*)EncodePointer(voidPointer1);
+                    *__ponexitbegin_e = EncodePointer(_Ptr);
+                    *__ponexitend_e = EncodePointer(voidPointer1);
                 }
                 catch (OutOfMemoryException)
                 {

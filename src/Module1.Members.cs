@@ -1,0 +1,276 @@
+using System;
+using System.Runtime.InteropServices;
+using CrtImplementationDetails;
+
+// The members of Module1 that its other lines call and the first commit did not hold.
+internal partial class Module1
+{
+    internal static unsafe std._Fac_node* facetList;
+
+    // uint.MaxValue: not inside DllMain.
+    internal static uint __native_dllmain_reason = uint.MaxValue;
+    internal static uint __native_vcclrit_reason = uint.MaxValue;
+
+    internal static int appDomainCount;
+    internal static bool initializedVtables;
+    internal static bool initializedPerProcess;
+    internal static bool initializedNative;
+    internal static bool nativeCrtStarted;
+    internal static __enative_startup_state __native_startup_state;
+
+    // The process-wide exit list, stored encoded like the app-domain one.
+    internal static unsafe void* exitListBegin;
+    internal static unsafe void* exitListEnd;
+    internal static uint exitListSize;
+
+    static unsafe Module1()
+    {
+        LanguageSupport support;
+        AllocLanguageSupport(&support);
+        try
+        {
+            StartModuleLoad(&support);
+        }
+        finally
+        {
+            FreeLanguageSupport(&support);
+        }
+    }
+
+    internal static object GetLockObject()
+    {
+        GCHandle? handle = (GCHandle?)GetHandleValue();
+        return handle?.Target;
+    }
+
+    internal static unsafe void StoreHandleValue(object value)
+    {
+        handleValue = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+    }
+
+    internal static unsafe void ReleaseLockHandle()
+    {
+        if (handleValue != null)
+        {
+            GCHandle.FromIntPtr(new IntPtr(handleValue)).Free();
+            handleValue = null;
+        }
+    }
+
+    internal static unsafe char* GetStringPointer(std.NativeHandle* n)
+    {
+        if (*(uint*)((byte*)n + 20) < 8u)
+        {
+            return (char*)n;
+        }
+        return *(char**)n;
+    }
+
+    internal static unsafe std.NativeHandle* AssignStringRange(std.NativeHandle* n, std.NativeHandle* _Right, uint _Roff, uint _Count)
+    {
+        uint num = *(uint*)((byte*)_Right + 16) - _Roff;
+        if (_Count < num)
+        {
+            num = _Count;
+        }
+        uint capacity = *(uint*)((byte*)n + 20);
+        if (capacity < num)
+        {
+            char* block = AllocateChars(num + 1, null);
+            if (8u <= capacity)
+            {
+                delete(*(void**)n);
+            }
+            *(char**)n = block;
+            *(uint*)((byte*)n + 20) = num;
+        }
+        wmemmove(GetStringPointer(n), GetStringPointer(_Right) + _Roff, num);
+        SetStringLength(n, num);
+        return n;
+    }
+
+    internal static unsafe char* AllocateChars(uint _Count, char* hint)
+    {
+        return (char*)@new(_Count << 1);
+    }
+
+    internal static unsafe void AdoptIterator(std._Iterator_base12* n, std._Iterator_base12* _Right)
+    {
+        *(int*)n = *(int*)_Right;
+    }
+
+    internal static unsafe void EnsureBufferCapacity(NppSharp.ByteBuffer* n, int size)
+    {
+        // Room for size bytes and the terminator; the heap block replaces the inline storage or
+        // the smaller block.
+        if (*(int*)((byte*)n + 264) < size + 1)
+        {
+            void* block = AllocNativeBlock((uint)(size + 1));
+            ReleaseBuffer(n);
+            *(void**)n = block;
+            *(void**)((byte*)n + 260) = block;
+            *(int*)((byte*)n + 264) = size + 1;
+        }
+        *(int*)((byte*)n + 268) = size;
+    }
+
+    internal static unsafe void EnsureNarrowBufferCapacity(NppSharp.CharBuffer* n, int size)
+    {
+        if (*(int*)((byte*)n + 520) < size + 1)
+        {
+            void* block = AllocNativeBlock((uint)(size + 1) << 1);
+            ReleaseNarrowBuffer(n);
+            *(void**)n = block;
+            *(void**)((byte*)n + 516) = block;
+            *(int*)((byte*)n + 520) = size + 1;
+        }
+        *(int*)((byte*)n + 524) = size;
+    }
+
+    internal static unsafe void ReleaseFacet(std._Fac_node* n)
+    {
+        std.locale.facet* facet = DecrementFacetRef(*(std.locale.facet**)((byte*)n + 4));
+        if (facet != null)
+        {
+            delete(facet);
+        }
+    }
+
+    internal static unsafe int _atexit_m_appdomain(delegate*<void> func)
+    {
+        fixed (uint* size = &__exit_list_size_app_domain)
+        fixed (void** end = &__onexitend_app_domain)
+        fixed (void** begin = &__onexitbegin_app_domain)
+        {
+            return _atexit_helper(func, size, end, begin);
+        }
+    }
+
+    internal static unsafe void _app_exit_callback()
+    {
+        if (__onexitbegin_app_domain != null)
+        {
+            RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+            __onexitbegin_app_domain = null;
+            __onexitend_app_domain = null;
+            __exit_list_size_app_domain = 0;
+            ExitLockDepthChecked();
+        }
+    }
+
+    internal static unsafe void _exit_callback()
+    {
+        if (exitListBegin != null)
+        {
+            RunExitList(exitListBegin, exitListEnd);
+            exitListBegin = null;
+            exitListEnd = null;
+            exitListSize = 0;
+            ExitLockDepthChecked();
+        }
+    }
+
+    // Runs an exit list's functions, last registered first, and frees the list.
+    private static unsafe void RunExitList(void* encodedBegin, void* encodedEnd)
+    {
+        void** begin = (void**)DecodePointer(encodedBegin);
+        void** end = (void**)DecodePointer(encodedEnd);
+        while (begin < end)
+        {
+            end = end - 1;
+            ((delegate*<void>)*end)();
+        }
+        Marshal.FreeHGlobal(new IntPtr(begin));
+    }
+
+    internal static unsafe void UninitializeProcess()
+    {
+        RunExitCallback(null);
+    }
+
+    internal static unsafe void InitializeModule(LanguageSupport* support)
+    {
+        InitializeDefaultDomain(support);
+        SetNativeHandleMessage((MessageRoot*)support, "The C++ module failed to load during appdomain initialization.\n");
+        _initatexit_app_domain();
+        RegisterFacetTidy();
+        RegisterUnloadHandler(support);
+        unloadEnabled = 1;
+        initializedNative = true;
+    }
+
+    internal static void RunDefaultDomainInit()
+    {
+        if (IsStartupPending())
+        {
+            _initatexit_m();
+            initializedVtables = true;
+            initializedPerProcess = true;
+            __native_startup_state = __enative_startup_state.__initialized;
+            nativeCrtStarted = true;
+        }
+    }
+
+    internal static bool NeedsVtableInitialization()
+    {
+        return true;
+    }
+
+    internal static bool NeedsNativeInitialization()
+    {
+        return true;
+    }
+
+    internal static unsafe NppSharp.OutputWindow* InitOutputWindow(NppSharp.OutputWindow* n, HWND__* scintillaWindow)
+    {
+        *(HWND__**)((byte*)n + 16) = scintillaWindow;
+        InitBuffer((NppSharp.ByteBuffer*)((byte*)n + 20));
+        ConstructOutputStyleList((std.OutputStyleList*)((byte*)n + 300));
+        return n;
+    }
+
+    internal static unsafe NppSharp.OutputStyleRec* GetOutputStyleRec(NppSharp.OutputWindow* n, int style)
+    {
+        std.OutputStyleList* list = (std.OutputStyleList*)((byte*)n + 300);
+        std.OutputStyleListIterator iterator;
+        std.OutputStyleListIterator end;
+        GetOutputStyleListBegin(list, &iterator);
+        GetOutputStyleListEnd(list, &end);
+        while (!OutputStyleIteratorsEqual((std.OutputStyleListConstIterator*)&iterator, (std.OutputStyleListConstIterator*)&end))
+        {
+            NppSharp.OutputStyleRec* rec = *GetOutputStyle(&iterator);
+            if (*(int*)rec == style)
+            {
+                return rec;
+            }
+            NextOutputStyle(&iterator);
+        }
+        NppSharp.OutputStyleRec* made = (NppSharp.OutputStyleRec*)@new(48);
+        InitOutputStyleRec(made);
+        *(int*)made = style;
+        *(int*)((byte*)made + 32) = 0;
+        *(int*)((byte*)made + 36) = 0;
+        *(int*)((byte*)made + 40) = 0;
+        *(int*)((byte*)made + 44) = 0;
+        AddOutputStyle(list, &made);
+        return made;
+    }
+
+    internal static unsafe void ShowOutputContextMenu(NppSharp.OutputWindow* n, int x, int y)
+    {
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        HMENU__* menu = CreatePopupMenu();
+        int command;
+        fixed (char* clear = "Clear")
+        {
+            AppendMenuW(menu, 0, 1, clear);
+            // TPM_RETURNCMD: the chosen item's id comes back instead of a command message.
+            command = TrackPopupMenu(menu, 256, x, y, 0, scintillaWindow, null);
+        }
+        DestroyMenu(menu);
+        if (command == 1)
+        {
+            ClearOutputWindow(n);
+        }
+    }
+}
