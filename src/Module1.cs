@@ -1990,7 +1990,7 @@ internal partial class Module1
 
     internal static unsafe uint GetStringCapacity(std.NativeHandle* n)
     {
-        return (uint)(*(int*)((byte*)n + 16));
+        return (uint)(*(int*)((byte*)n + 20));
     }
 
     internal static unsafe void SetStringLength(std.NativeHandle* n, uint _Newsize)

@@ -4,12 +4,15 @@ using System.Runtime.InteropServices;
 namespace std
 {
     // Wide string: 8 inline chars or a heap pointer at +0, size at +16, capacity at +20.
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
     internal struct NativeHandle { }
 
     // Narrow string as the stand-in library lays it out.
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
     internal struct NativeString { }
 
     // Facet list node: next at +0, facet at +4.
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct _Fac_node { }
 
     // Facet pointer at +0.
@@ -34,9 +37,11 @@ namespace std
     internal struct ExceptionPtrWrapper { }
 
     // Proxy at +0, next iterator at +4.
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct _Iterator_base12 { }
 
     // Proxy at +0.
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct _Container_base12 { }
 
     internal struct NativeSlot { }
