@@ -2203,10 +2203,10 @@ internal partial class Module1
                         }
                         catch (OutOfMemoryException)
                         {
-                            // If the large growth fails, a minimal growth of 8 bytes is tried; if
+                            // If the large growth fails, a minimal growth of 16 bytes is tried; if
                             // that also fails, the outer handler swallows it and the function
                             // returns -1 because nothing was registered.
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                             voidPointer1 = (void**)((byte*)grown.ToPointer() + num1);
                             _Ptr = (void**)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;
