@@ -13,7 +13,13 @@ public unsafe class StartTests
         void** begin = (void**)Module1.DecodePointer(Module1.__onexitbegin_app_domain);
         void** end = (void**)Module1.DecodePointer(Module1.__onexitend_app_domain);
         Assert.Equal(1, end - begin);
-        Assert.True(*begin == (delegate*<void>)&Module1.TidyFacets);
+        // The entry is TidyFacets: run, it empties the facet list.
+        std.locale.facet* facet = (std.locale.facet*)Module1.@new(8);
+        ((int*)facet)[1] = 2;
+        Module1.RegisterFacet(facet);
+        ((delegate*<void>)*begin)();
+        Assert.True(Module1.facetList == null);
+        Assert.Equal(1, ((int*)facet)[1]);
         Assert.False(Module1.IsStartupPending());
         Assert.True(Module1.IsInitialized());
         Assert.Equal(1, Module1.unloadEnabled);
