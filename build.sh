@@ -43,6 +43,6 @@ case "${1:-test}" in
         ;;
     example)
         dotnet build example/HostExample.csproj -c Release -nologo -v q
-        run32 example/bin/Release/net48/HostExample.exe
+        run32 example/bin/Release/net48/HostExample.exe "${@:2}"
         ;;
 esac
