@@ -23,7 +23,8 @@ fi
 mono=$top/.mono32
 if [ ! -x "$mono/usr/bin/mono-sgen" ]; then
     rm -rf "$mono" && mkdir -p "$mono/debs"
-    (cd "$mono/debs" && apt-get download "mono-runtime-sgen:$arch" "mono-runtime-common:$arch")
+    debs="mono-runtime-sgen:$arch mono-runtime-common:$arch"
+    (cd "$mono/debs" && { apt-get download $debs || { apt-get update && apt-get download $debs; }; })
     for deb in "$mono"/debs/*.deb; do dpkg -x "$deb" "$mono"; done
     sed -i "s|\$mono_libdir|$mono/usr/lib|g" "$mono/etc/mono/config"
 fi

@@ -5,12 +5,13 @@
 
 static const uintptr_t secret = std::random_device{}() | 1;
 
-EXPORT void* WINAPI EncodePointer(void* ptr)
+// Their imports name no calling convention, which Mono takes as cdecl outside Windows.
+EXPORT void* EncodePointer(void* ptr)
 {
     return (void*)((uintptr_t)ptr ^ secret);
 }
 
-EXPORT void* WINAPI DecodePointer(void* ptr)
+EXPORT void* DecodePointer(void* ptr)
 {
     return (void*)((uintptr_t)ptr ^ secret);
 }
