@@ -148,31 +148,22 @@ internal partial class Module1
 
     internal static unsafe void _app_exit_callback()
     {
-        if (__onexitbegin_app_domain != null)
-        {
-            RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
-            __onexitbegin_app_domain = null;
-            __onexitend_app_domain = null;
-            __exit_list_size_app_domain = 0;
-            ExitLockDepthChecked();
-        }
+        RunExitList(ref __onexitbegin_app_domain, ref __onexitend_app_domain, ref __exit_list_size_app_domain);
     }
 
     internal static unsafe void _exit_callback()
     {
-        if (exitListBegin != null)
-        {
-            RunExitList(exitListBegin, exitListEnd);
-            exitListBegin = null;
-            exitListEnd = null;
-            exitListSize = 0;
-            ExitLockDepthChecked();
-        }
+        RunExitList(ref exitListBegin, ref exitListEnd, ref exitListSize);
     }
 
-    // Runs an exit list's functions, last registered first, and frees the list.
-    private static unsafe void RunExitList(void* encodedBegin, void* encodedEnd)
+    // Runs a list's functions, last registered first, frees the list and leaves the lock depth
+    // that its start entered.
+    private static unsafe void RunExitList(ref void* encodedBegin, ref void* encodedEnd, ref uint size)
     {
+        if (encodedBegin == null)
+        {
+            return;
+        }
         void** begin = (void**)DecodePointer(encodedBegin);
         void** end = (void**)DecodePointer(encodedEnd);
         while (begin < end)
@@ -181,6 +172,10 @@ internal partial class Module1
             ((delegate*<void>)*end)();
         }
         Marshal.FreeHGlobal(new IntPtr(begin));
+        encodedBegin = null;
+        encodedEnd = null;
+        size = 0;
+        ExitLockDepthChecked();
     }
 
     internal static unsafe void UninitializeProcess()
