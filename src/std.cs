@@ -24,6 +24,8 @@ namespace std
         internal struct facet { }
     }
 
+    // Vtable at +0, message at +4, a flag at +8 that says the object owns its message.
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
     internal struct exception { }
     internal struct runtime_error { }
     internal struct system_error { }
@@ -33,6 +35,8 @@ namespace std
         internal struct failure { }
     }
 
+    // Exception object at +0, its reference-count block at +4.
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct _Exception_ptr { }
     internal struct ExceptionPtrWrapper { }
 

@@ -96,3 +96,19 @@ EXPORT bool THISCALL OutputStyleIteratorsEqual(Iterator* iterator, Iterator* oth
 {
     return *iterator == *other;
 }
+
+// An exception pointer: the exception object at +0 and its count block at +4. The stand-in's
+// count block holds the reference count at +0.
+struct ExceptionPtr
+{
+    void* exception;
+    unsigned* countBlock;
+};
+
+EXPORT void __ExceptionPtrCopy(ExceptionPtr* destination, const ExceptionPtr* source)
+{
+    destination->exception = source->exception;
+    destination->countBlock = source->countBlock;
+    if (destination->countBlock)
+        __atomic_add_fetch(destination->countBlock, 1, __ATOMIC_SEQ_CST);
+}

@@ -21,3 +21,22 @@ EXPORT void _cexit()
 {
     fflush(nullptr);
 }
+
+// The C runtime's exception object: vtable at +0, message at +4, and at +8 a flag that says the
+// object owns its message.
+struct Exception
+{
+    void* vtable;
+    char* message;
+    int ownsMessage;
+};
+
+EXPORT void THISCALL DestroyExceptionObject(Exception* exception)
+{
+    if (exception->ownsMessage)
+    {
+        free(exception->message);
+        exception->message = nullptr;
+        exception->ownsMessage = 0;
+    }
+}

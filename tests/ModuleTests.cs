@@ -123,6 +123,27 @@ public unsafe class RuntimeHelperTests
     }
 
     [Fact]
+    public void ExceptionHelpersFreeOwnedMessagesAndShareTheCount()
+    {
+        exception error;
+        int* fields = (int*)&error;
+        fields[1] = (int)Module1.AllocNativeBlock(16);
+        fields[2] = 1;
+        Module1.DestroyIosFailure((ios_base.failure*)&error);
+        Assert.Equal(0, fields[1]);
+        Assert.Equal(0, fields[2]);
+
+        int count = 1;
+        _Exception_ptr source, copy;
+        ((int*)&source)[0] = (int)&error;
+        ((int*)&source)[1] = (int)&count;
+        Assert.True(Module1.CopyExceptionPtr(&copy, &source) == &copy);
+        Assert.Equal((int)&error, ((int*)&copy)[0]);
+        Assert.Equal((int)&count, ((int*)&copy)[1]);
+        Assert.Equal(2, count);
+    }
+
+    [Fact]
     public void LockHandleGoesWithTheLastExit()
     {
         void* lockHandle = Module1.handleValue;
