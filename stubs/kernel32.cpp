@@ -1,6 +1,7 @@
 // Stand-in for KERNEL32.dll: pointer encoding with a per-process secret, and WideCharToMultiByte
 // for UTF-8 (65001) and the ANSI page (0), which here is Latin-1.
 #include "win.h"
+#include <cstring>
 #include <random>
 
 static const uintptr_t secret = std::random_device{}() | 1;
@@ -16,10 +17,9 @@ EXPORT void* DecodePointer(void* ptr)
     return (void*)((uintptr_t)ptr ^ secret);
 }
 
-// Encodes one code point; returns the byte count, writing only when out is given.
-static int encode(unsigned codePage, uint32_t cp, char* out)
+// Encodes one code point into bytes (room for 4); returns the byte count.
+static int encode(unsigned codePage, uint32_t cp, char* bytes)
 {
-    char bytes[4];
     int count;
     if (codePage != 65001)
     {
@@ -52,8 +52,6 @@ static int encode(unsigned codePage, uint32_t cp, char* out)
         bytes[3] = (char)(0x80 | (cp & 0x3F));
         count = 4;
     }
-    for (int i = 0; out && i < count; i++)
-        out[i] = bytes[i];
     return count;
 }
 
@@ -77,12 +75,13 @@ EXPORT int WINAPI WideCharToMultiByte(unsigned codePage, unsigned flags, const c
             cp = 0x10000 + ((cp - 0xD800) << 10) + (wide[++i] - 0xDC00);
         else if (cp >= 0xD800 && cp < 0xE000)
             cp = 0xFFFD;
-        int count = encode(codePage, cp, nullptr);
+        char bytes[4];
+        int count = encode(codePage, cp, bytes);
         if (outSize != 0)
         {
             if (written + count > outSize)
                 return 0;
-            encode(codePage, cp, out + written);
+            memcpy(out + written, bytes, count);
         }
         written += count;
     }
