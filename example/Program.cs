@@ -57,7 +57,7 @@ internal static unsafe class Program
         var panel = new HostPanel();
         DockWindowPtr* panelPtr = (DockWindowPtr*)Module1.@new(4);
         Module1.AllocDockWindowHandle(panelPtr);
-        Module1.SetFunctionHandleTarget((DockWindowRoot*)panelPtr, panel);
+        Module1.SetDockWindowHandleTarget((DockWindowRoot*)panelPtr, panel);
         Module1.SetWindowLongW(dockWindow, -21, (int)panelPtr);
 
         // The editor's messages: size 640x480, show, the context menu, then hide.

@@ -114,12 +114,12 @@ internal partial class Module1
         *(int*)((byte*)n + 268) = size;
     }
 
-    internal static unsafe void EnsureNarrowBufferCapacity(NppSharp.CharBuffer* n, int size)
+    internal static unsafe void EnsureCharBufferCapacity(NppSharp.CharBuffer* n, int size)
     {
         if (*(int*)((byte*)n + 520) < size + 1)
         {
             void* block = AllocNativeBlock((uint)(size + 1) << 1);
-            ReleaseNarrowBuffer(n);
+            ReleaseCharBuffer(n);
             *(void**)n = block;
             *(void**)((byte*)n + 516) = block;
             *(int*)((byte*)n + 520) = size + 1;

@@ -897,7 +897,7 @@ internal partial class Module1
     /// The buffer starts out on its inline storage after the header with capacity 256; the heap
     /// pointer at offset 516 stays zero until growth, and only a nonzero pointer is freed.
     /// </summary>
-    internal static unsafe NppSharp.CharBuffer* InitNarrowBuffer(NppSharp.CharBuffer* n, int size)
+    internal static unsafe NppSharp.CharBuffer* InitCharBuffer(NppSharp.CharBuffer* n, int size)
     {
         *(int*)((byte*)n + 516) = 0;
         *(int*)((byte*)n + 520) = 256;
@@ -905,11 +905,11 @@ internal partial class Module1
         NppSharp.CharBuffer* sharpPtr = (NppSharp.CharBuffer*)((byte*)n + 4);
         *(short*)sharpPtr = 0;
         *(void**)n = sharpPtr;
-        EnsureNarrowBufferCapacity(n, size);
+        EnsureCharBufferCapacity(n, size);
         return n;
     }
 
-    internal static unsafe void ReleaseNarrowBuffer(NppSharp.CharBuffer* n)
+    internal static unsafe void ReleaseCharBuffer(NppSharp.CharBuffer* n)
     {
         uint num = *(uint*)((byte*)n + 516);
         if (num != 0)
@@ -918,7 +918,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe char* GetNarrowBufferData(NppSharp.CharBuffer* n)
+    internal static unsafe char* GetCharBufferData(NppSharp.CharBuffer* n)
     {
         return *(char**)n;
     }
@@ -1007,7 +1007,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical, DebuggerStepThrough]
-    internal static unsafe DockWindowRoot* AllocFunctionHandle(DockWindowRoot* n)
+    internal static unsafe DockWindowRoot* AllocDockWindowHandle(DockWindowRoot* n)
     {
         IntPtr nullGlobalHandleValue = (IntPtr)GCHandle.Alloc(null);
         *(void**)n = nullGlobalHandleValue.ToPointer();
@@ -1015,7 +1015,7 @@ internal partial class Module1
     }
     
     [DebuggerStepThrough, SecurityCritical]
-    internal static unsafe void FreeFunctionHandle(DockWindowRoot* n)
+    internal static unsafe void FreeDockWindowHandle(DockWindowRoot* n)
     {
         IntPtr intPtr = new IntPtr(*(int*)n);
         GCHandle gCHandle = (GCHandle)intPtr;
@@ -1024,7 +1024,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough, SecurityCritical]
-    internal static unsafe DockWindowRoot* SetFunctionHandleTarget(DockWindowRoot* n, NppSharp.DockWindow s)
+    internal static unsafe DockWindowRoot* SetDockWindowHandleTarget(DockWindowRoot* n, NppSharp.DockWindow s)
     {
         IntPtr intPtr = new IntPtr(*(int*)n);
         GCHandle gCHandle = (GCHandle)intPtr;
@@ -1033,7 +1033,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe NppSharp.DockWindow GetFunctionHandleTarget(DockWindowRoot* n)
+    internal static unsafe NppSharp.DockWindow GetDockWindowHandleTarget(DockWindowRoot* n)
     {
         IntPtr intPtr = new IntPtr(*(int*)n);
         return (NppSharp.DockWindow)((GCHandle)intPtr).Target;
@@ -1544,7 +1544,7 @@ internal partial class Module1
         return initializedNative;
     }
 
-    internal static void ResetToUnloadEnabled()
+    internal static void ResetUnloadEnabled()
     {
         unloadEnabled = 0;
     }

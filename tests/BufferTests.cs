@@ -93,16 +93,16 @@ public unsafe class BufferTests
     public void WideCharBufferGrowsPastItsInlineChars()
     {
         CharBuffer buffer;
-        Module1.InitNarrowBuffer(&buffer, 300);
+        Module1.InitCharBuffer(&buffer, 300);
         char* heap = *(char**)((byte*)&buffer + 516);
-        Assert.True(heap != null && Module1.GetNarrowBufferData(&buffer) == heap);
+        Assert.True(heap != null && Module1.GetCharBufferData(&buffer) == heap);
         Assert.Equal(301, *(int*)((byte*)&buffer + 520));
         Assert.Equal(300, *(int*)((byte*)&buffer + 524));
         heap[300] = 'x';
-        Module1.ReleaseNarrowBuffer(&buffer);
+        Module1.ReleaseCharBuffer(&buffer);
 
-        Module1.InitNarrowBuffer(&buffer, 10);
-        Assert.True(Module1.GetNarrowBufferData(&buffer) == (char*)((byte*)&buffer + 4));
-        Module1.ReleaseNarrowBuffer(&buffer);
+        Module1.InitCharBuffer(&buffer, 10);
+        Assert.True(Module1.GetCharBufferData(&buffer) == (char*)((byte*)&buffer + 4));
+        Module1.ReleaseCharBuffer(&buffer);
     }
 }

@@ -69,7 +69,7 @@ public unsafe class StartFailureTests
             {
                 AppDomain.CurrentDomain.SetData("result", e.InnerException.Message + "|" + e.NestedException.Message);
             }
-            Module1.ResetToUnloadEnabled();
+            Module1.ResetUnloadEnabled();
         });
         Assert.Equal("start|exit function", messages);
     }

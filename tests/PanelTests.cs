@@ -82,7 +82,7 @@ public unsafe class DockWindowTests
         var panel = new Panel();
         DockWindowPtr* ptr = (DockWindowPtr*)Module1.@new(4);
         Module1.AllocDockWindowHandle(ptr);
-        Module1.SetFunctionHandleTarget((DockWindowRoot*)ptr, panel);
+        Module1.SetDockWindowHandleTarget((DockWindowRoot*)ptr, panel);
         Module1.SetWindowLongW(hWnd, -21, (int)ptr);
         Assert.Equal(0, Module1.DockWindowWndProc(hWnd, 1, 0, 0));
         Assert.Equal(42, Module1.DockWindowWndProc(hWnd, 15, 0, 0));
@@ -102,10 +102,10 @@ public unsafe class DockWindowTests
 
         var panel = new DockWindow();
         DockWindowRoot root;
-        Module1.AllocFunctionHandle(&root);
-        Module1.SetFunctionHandleTarget(&root, panel);
-        Assert.Same(panel, Module1.GetFunctionHandleTarget(&root));
-        Module1.FreeFunctionHandle(&root);
+        Module1.AllocDockWindowHandle(&root);
+        Module1.SetDockWindowHandleTarget(&root, panel);
+        Assert.Same(panel, Module1.GetDockWindowHandleTarget(&root));
+        Module1.FreeDockWindowHandle(&root);
         Assert.Equal(0, *(int*)&root);
 
         var npp = new NppInterface();
