@@ -1150,10 +1150,10 @@ internal partial class Module1
     {
         if (uiMsg != 1)
         {
-            NppSharp.OutputWindow* numPointer1 = (NppSharp.OutputWindow*)GetWindowLongW(hWindow, -21);
-            if (numPointer1 != null)
+            NppSharp.OutputWindow* window = (NppSharp.OutputWindow*)GetWindowLongW(hWindow, -21);
+            if (window != null)
             {
-                return OutputWindowHandleMessage(numPointer1, hWindow, uiMsg, wParam, lParam);
+                return OutputWindowHandleMessage(window, hWindow, uiMsg, wParam, lParam);
             }
             return DefWindowProcW(hWindow, uiMsg, wParam, lParam);
         }
@@ -1224,27 +1224,27 @@ internal partial class Module1
             // The scroll position check compares two positions read before the append; if they are
             // equal, the view is treated as following the end, and only then is it moved to the
             // new end afterwards.
-            int num = SendMessageA(*(HWND__**)((byte*)n + 16), 2008, 0, 0);
-            int num1 = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
-            bool flag = num == num1;
+            int caret = SendMessageA(*(HWND__**)((byte*)n + 16), 2008, 0, 0);
+            int oldEnd = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
+            bool followsEnd = caret == oldEnd;
             // The output control is made writable for the append and made read-only again at the
             // end; skipping either call leaves the panel editable or rejects the append.
             SendMessageA(*(HWND__**)((byte*)n + 16), 2171, 0, 0);
             // Appends the pending byte count from offset 288 using the text pointer at offset 20;
             // the pending count must be nonzero, which the outer check ensures.
             SendMessageA(*(HWND__**)((byte*)n + 16), 2282, *(uint*)((byte*)n + 288), *(int*)((byte*)n + 20));
-            int num2 = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
+            int newEnd = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
             // Styling starts at the old end position, so only the newly appended range is
             // restyled; the mask argument limits which style bits are written.
-            SendMessageA(*(HWND__**)((byte*)n + 16), 2032, (uint)num1, 31);
+            SendMessageA(*(HWND__**)((byte*)n + 16), 2032, (uint)oldEnd, 31);
             // The styled length is the new end minus the old end, e.g. old end 100 and new end 142
             // style 42 bytes with the style stored at offset 292.
-            SendMessageA(*(HWND__**)((byte*)n + 16), 2033, (uint)(num2 - num1), *(int*)((byte*)n + 292));
+            SendMessageA(*(HWND__**)((byte*)n + 16), 2033, (uint)(newEnd - oldEnd), *(int*)((byte*)n + 292));
             SendMessageA(*(HWND__**)((byte*)n + 16), 2171, 1, 0);
-            if (flag)
+            if (followsEnd)
             {
-                int num3 = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
-                SendMessageA(*(HWND__**)((byte*)n + 16), 2025, (uint)num3, 0);
+                int end = SendMessageA(*(HWND__**)((byte*)n + 16), 2183, 0, 0);
+                SendMessageA(*(HWND__**)((byte*)n + 16), 2025, (uint)end, 0);
             }
         }
     }
@@ -1261,100 +1261,70 @@ internal partial class Module1
         // The font name is stored in the style record first so it survives while the output
         // control does not exist; the control is updated only when present.
         AssignStyleString((std.NativeString*)((byte*)GetOutputStyleRec(n, style) + 4), pszFontName);
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            SendMessageA(num, 2056, (uint)style, (int)pszFontName);
+            SendMessageA(scintillaWindow, 2056, (uint)style, (int)pszFontName);
         }
     }
 
     internal static unsafe void SetOutputFontSize(NppSharp.OutputWindow* n, int style, int size)
     {
         *(int*)((byte*)GetOutputStyleRec(n, style) + 32) = size;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            SendMessageA(num, 2055, (uint)style, size);
+            SendMessageA(scintillaWindow, 2055, (uint)style, size);
         }
     }
     
     internal static unsafe void SetOutputFontBold(NppSharp.OutputWindow* n, int style, [MarshalAs(UnmanagedType.U1)] bool bold)
     {
-        int num1;
         *(bool*)((byte*)GetOutputStyleRec(n, style) + 36) = bold;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            if (!bold)
-            {
-                num1 = 0;
-            }
-            else
-            {
-                num1 = 1;
-            }
-            int num2 = num1;
-            SendMessageA(num, 2053, (uint)style, num2);
+            SendMessageA(scintillaWindow, 2053, (uint)style, bold ? 1 : 0);
         }
     }
 
     internal static unsafe void SetOutputFontItalic(NppSharp.OutputWindow* n, int style, [MarshalAs(UnmanagedType.U1)] bool italic)
     {
-        int num1;
         *(bool*)((byte*)GetOutputStyleRec(n, style) + 37) = italic;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            if (!italic)
-            {
-                num1 = 0;
-            }
-            else
-            {
-                num1 = 1;
-            }
-            int num2 = num1;
-            SendMessageA(num, 2054, (uint)style, num2);
+            SendMessageA(scintillaWindow, 2054, (uint)style, italic ? 1 : 0);
         }
     }
 
     internal static unsafe void SetOutputFontUnderline(NppSharp.OutputWindow* n, int style, [MarshalAs(UnmanagedType.U1)] bool underline)
     {
-        int num1;
         *(bool*)((byte*)GetOutputStyleRec(n, style) + 38) = underline;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            if (!underline)
-            {
-                num1 = 0;
-            }
-            else
-            {
-                num1 = 1;
-            }
-            int num2 = num1;
-            SendMessageA(num, 2059, (uint)style, num2);
+            SendMessageA(scintillaWindow, 2059, (uint)style, underline ? 1 : 0);
         }
     }
 
     internal static unsafe void SetOutputForeColor(NppSharp.OutputWindow* n, int style, int foreColor)
     {
         *(int*)((byte*)GetOutputStyleRec(n, style) + 40) = foreColor;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            SendMessageA(num, 2051, (uint)style, foreColor);
+            SendMessageA(scintillaWindow, 2051, (uint)style, foreColor);
         }
     }
 
     internal static unsafe void SetOutputBackColor(NppSharp.OutputWindow* n, int style, int backColor)
     {
         *(int*)((byte*)GetOutputStyleRec(n, style) + 44) = backColor;
-        HWND__* num = *(HWND__**)((byte*)n + 16);
-        if (num != null)
+        HWND__* scintillaWindow = *(HWND__**)((byte*)n + 16);
+        if (scintillaWindow != null)
         {
-            SendMessageA(num, 2052, (uint)style, backColor);
+            SendMessageA(scintillaWindow, 2052, (uint)style, backColor);
         }
     }
 
