@@ -738,13 +738,13 @@ internal partial class Module1
         // The length query with -1 counts the terminating null, so one is subtracted; a result of
         // 0 or less means empty or failed conversion, and the buffer is marked empty instead of
         // converted.
-        int num = WideCharToMultiByte(0, 0, wide, -1, null, 0, null, null) - 1;
-        if (num <= 0)
+        int length = WideCharToMultiByte(0, 0, wide, -1, null, 0, null, null) - 1;
+        if (length <= 0)
         {
             *(int*)((byte*)buf + 268) = 0;
             return;
         }
-        EnsureBufferCapacity(buf, num);
+        EnsureBufferCapacity(buf, length);
         // The second conversion writes into the buffer data with the capacity at offset 264 as the
         // limit, so the capacity must have been raised first by EnsureBufferCapacity.
         WideCharToMultiByte(0, 0, wide, -1, *(sbyte**)buf, *(int*)((byte*)buf + 264), null, null);
@@ -754,13 +754,13 @@ internal partial class Module1
     {
         // Same as the ANSI path but with code page 65001, UTF-8, where one wide character can need
         // up to three bytes, so the measured length can exceed the character count.
-        int num = WideCharToMultiByte(65001, 0, wide, -1, null, 0, null, null) - 1;
-        if (num <= 0)
+        int length = WideCharToMultiByte(65001, 0, wide, -1, null, 0, null, null) - 1;
+        if (length <= 0)
         {
             *(int*)((byte*)buf + 268) = 0;
             return;
         }
-        EnsureBufferCapacity(buf, num);
+        EnsureBufferCapacity(buf, length);
         WideCharToMultiByte(65001, 0, wide, -1, *(sbyte**)buf, *(int*)((byte*)buf + 264), null, null);
     }
 
@@ -902,19 +902,19 @@ internal partial class Module1
         *(int*)((byte*)n + 516) = 0;
         *(int*)((byte*)n + 520) = 256;
         *(int*)((byte*)n + 524) = 0;
-        NppSharp.CharBuffer* sharpPtr = (NppSharp.CharBuffer*)((byte*)n + 4);
-        *(short*)sharpPtr = 0;
-        *(void**)n = sharpPtr;
+        char* inlineData = (char*)((byte*)n + 4);
+        *inlineData = '\0';
+        *(char**)n = inlineData;
         EnsureCharBufferCapacity(n, size);
         return n;
     }
 
     internal static unsafe void ReleaseCharBuffer(NppSharp.CharBuffer* n)
     {
-        uint num = *(uint*)((byte*)n + 516);
-        if (num != 0)
+        void* block = *(void**)((byte*)n + 516);
+        if (block != null)
         {
-            FreeNativeBlock((void*)num);
+            FreeNativeBlock(block);
         }
     }
 
@@ -932,19 +932,19 @@ internal partial class Module1
         *(int*)((byte*)n + 260) = 0;
         *(int*)((byte*)n + 264) = 256;
         *(int*)((byte*)n + 268) = 0;
-        NppSharp.ByteBuffer* sbytePtr = (NppSharp.ByteBuffer*)((byte*)n + 4);
-        *(sbyte*)sbytePtr = 0;
-        *(void**)n = sbytePtr;
+        sbyte* inlineData = (sbyte*)n + 4;
+        *inlineData = 0;
+        *(sbyte**)n = inlineData;
         EnsureBufferCapacity(n, size);
         return n;
     }
 
     internal static unsafe void ReleaseBuffer(NppSharp.ByteBuffer* n)
     {
-        uint num = *(uint*)((byte*)n + 260);
-        if (num != 0)
+        void* block = *(void**)((byte*)n + 260);
+        if (block != null)
         {
-            FreeNativeBlock((void*)num);
+            FreeNativeBlock(block);
         }
     }
 
@@ -1339,9 +1339,9 @@ internal partial class Module1
         *(int*)((byte*)n + 260) = 0;
         *(int*)((byte*)n + 264) = 256;
         *(int*)((byte*)n + 268) = 0;
-        NppSharp.ByteBuffer* sbytePtr = (NppSharp.ByteBuffer*)((byte*)n + 4);
-        *(sbyte*)sbytePtr = 0;
-        *(void**)n = sbytePtr;
+        sbyte* inlineData = (sbyte*)n + 4;
+        *inlineData = 0;
+        *(sbyte**)n = inlineData;
         return n;
     }
 
