@@ -2114,7 +2114,6 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void** __ponexitend_e, void** __ponexitbegin_e)
     {
-        bool flag = true;
         delegate*<void> registered = null;
         if (func == null)
         {
@@ -2122,73 +2121,73 @@ internal partial class Module1
         }
         // Registration happens only when the lock object exists; without it the list is left alone
         // and -1 is returned.
-        if (TryEnterLock() == flag)
+        if (TryEnterLock())
         {
             try
             {
                 try
                 {
-                    void** _Ptr = (void**)DecodePointer(*__ponexitbegin_e);
-                    void** voidPointer1 = (void**)DecodePointer(*__ponexitend_e);
+                    void** begin = (void**)DecodePointer(*__ponexitbegin_e);
+                    void** end = (void**)DecodePointer(*__ponexitend_e);
                     // The used size is the byte distance between the decoded end and begin
                     // pointers; shifting right by 2 turns it into a slot count of 4-byte entries.
-                    int num1 = (int)((byte*)voidPointer1 - (byte*)_Ptr);
+                    int usedBytes = (int)((byte*)end - (byte*)begin);
                     // The list grows only when every slot is taken; the size is unsigned, so a
                     // size of 0 wraps here and also forces growth.
-                    if (*__pexit_list_size - 1 < (uint)num1 >> 2)
+                    if (*__pexit_list_size - 1 < (uint)usedBytes >> 2)
                     {
                         try
                         {
                             uint size = *__pexit_list_size * 4;
-                            uint num2;
+                            uint byteGrowth;
                             // Growth doubles the byte size but adds at most 2048 bytes per step,
                             // e.g. 32 slots (128 bytes) grow to 256 bytes, while 1024 slots grow
                             // by only 2048 bytes.
                             if (2048 < size)
                             {
-                                num2 = 2048;
+                                byteGrowth = 2048;
                             }
                             else
                             {
-                                num2 = size;
+                                byteGrowth = size;
                             }
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(size + num2)));
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(size + byteGrowth)));
                             // The end pointer is rebuilt from the saved byte offset because the
                             // reallocation may move the block.
-                            voidPointer1 = (void**)((byte*)grown.ToPointer() + num1);
-                            _Ptr = (void**)grown.ToPointer();
-                            uint num3 = *__pexit_list_size;
-                            uint num4;
+                            end = (void**)((byte*)grown.ToPointer() + usedBytes);
+                            begin = (void**)grown.ToPointer();
+                            uint slots = *__pexit_list_size;
+                            uint slotGrowth;
                             // The slot count grows by the same amount, capped at 512 slots, which
                             // matches the 2048-byte cap at four bytes per slot.
-                            if (512 < num3)
+                            if (512 < slots)
                             {
-                                num4 = 512;
+                                slotGrowth = 512;
                             }
                             else
                             {
-                                num4 = num3;
+                                slotGrowth = slots;
                             }
-                            *__pexit_list_size = num3 + num4;
+                            *__pexit_list_size = slots + slotGrowth;
                         }
                         catch (OutOfMemoryException)
                         {
                             // If the large growth fails, a minimal growth of 16 bytes is tried; if
                             // that also fails, the outer handler swallows it and the function
                             // returns -1 because nothing was registered.
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)_Ptr), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
-                            voidPointer1 = (void**)((byte*)grown.ToPointer() + num1);
-                            _Ptr = (void**)grown.ToPointer();
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
+                            end = (void**)((byte*)grown.ToPointer() + usedBytes);
+                            begin = (void**)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;
                         }
                     }
-                    *voidPointer1 = func;
+                    *end = func;
                     // The begin and end pointers are stored encoded and must be decoded before
                     // use; any reader that uses them raw sees scrambled addresses.
-                    voidPointer1 = voidPointer1 + 1;
+                    end = end + 1;
                     registered = func;
-                    *__ponexitbegin_e = EncodePointer(_Ptr);
-                    *__ponexitend_e = EncodePointer(voidPointer1);
+                    *__ponexitbegin_e = EncodePointer(begin);
+                    *__ponexitend_e = EncodePointer(end);
                 }
                 catch (OutOfMemoryException)
                 {
