@@ -991,14 +991,14 @@ internal partial class Module1
 
     internal static unsafe int DockWindowWndProc(HWND__* hWindow, uint msg, uint wParam, int lParam)
     {
-        // Message 1 is window creation; it returns 0 before the panel pointer in the window's user
+        // Message 1 is window creation; it returns 0 before the panelPtr pointer in the window's user
         // data is read, since that pointer is not yet stored.
         if (msg != 1)
         {
-            NppSharp.DockWindowPtr* pVoid = (NppSharp.DockWindowPtr*)GetWindowLongW(hWindow, -21);
-            if (pVoid != null)
+            NppSharp.DockWindowPtr* panelPtr = (NppSharp.DockWindowPtr*)GetWindowLongW(hWindow, -21);
+            if (panelPtr != null)
             {
-                IntPtr intPtr = new IntPtr(*(int*)pVoid);
+                IntPtr intPtr = new IntPtr(*(int*)panelPtr);
                 return ((NppSharp.DockWindow)((GCHandle)intPtr).Target).WndProc(hWindow, msg, wParam, lParam);
             }
             return DefWindowProcW(hWindow, msg, wParam, lParam);
@@ -1486,7 +1486,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe int KeepAliveCookie(void* cookie)
     {
-        GC.KeepAlive(2147483647);
+        GC.KeepAlive(int.MaxValue);
         return 0;
     }
             
@@ -1497,7 +1497,7 @@ internal partial class Module1
         int num;
         // Startup is pending if the vtables still need setup, or native setup is needed and
         // neither this process nor the native startup state has begun it.
-        if (NeedsVtableInitialization() && !initializedVtables || NeedsNativeInitialization() && !initializedPerProcess && (int)__native_startup_state == 0)
+        if (NeedsVtableInitialization() && !initializedVtables || NeedsNativeInitialization() && !initializedPerProcess && __native_startup_state == __enative_startup_state.__uninitialized)
         {
             num = 1;
         }
@@ -1595,9 +1595,9 @@ internal partial class Module1
         // decrement that reaches zero also tears down the process-wide state.
         if (unloadEnabled != 0 && Interlocked.Exchange(ref exitCallbackEntered, 1) == 0)
         {
-            bool num = Interlocked.Decrement(ref appDomainCount) == 0;
+            bool lastDomain = Interlocked.Decrement(ref appDomainCount) == 0;
             _app_exit_callback();
-            if (num)
+            if (lastDomain)
             {
                 UninitializeProcess();
             }
@@ -1784,11 +1784,11 @@ internal partial class Module1
     [SpecialName]
     internal static unsafe std.locale* AssignLocale(std.locale* n, std.locale* _Right)
     {
-        std.locale.facet* pVoid = *(std.locale.facet**)_Right;
-        *(std.locale.facet**)n = pVoid;
+        std.locale.facet* facet = *(std.locale.facet**)_Right;
+        *(std.locale.facet**)n = facet;
         // The copy shares the facet, so its reference count is raised and must be lowered when
         // this locale is destroyed.
-        IncrementFacetRef(pVoid);
+        IncrementFacetRef(facet);
         return n;
     }
 
@@ -1811,7 +1811,7 @@ internal partial class Module1
 
     internal static unsafe void RunFacetTidy()
     {
-        std._Fac_node* sharpPtr;
+        std._Fac_node* node;
         int num;
         bool flag = false;
         num = 0;
@@ -1831,9 +1831,9 @@ internal partial class Module1
             // freed node; the locale lock is held throughout and released only if it was taken.
             while (facetList != null)
             {
-                sharpPtr = facetList;
+                node = facetList;
                 facetList = *(std._Fac_node**)facetList;
-                DestroyFacetNode(sharpPtr, 1);
+                DestroyFacetNode(node, 1);
             }
         }
         finally
@@ -1876,21 +1876,21 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void RegisterFacet(std.locale.facet* n)
     {
-        std._Fac_node* sharpPtr = (std._Fac_node*)(@new(8));
+        std._Fac_node* node = (std._Fac_node*)@new(8);
         bool flag = false;
-        std._Fac_node* numPointer = null;
+        std._Fac_node* head = null;
         try
         {
-            if (sharpPtr != null)
+            if (node != null)
             {
-                *(std._Fac_node**)sharpPtr = facetList;
-                *(std.locale.facet**)((byte*)sharpPtr + 4) = n;
-                numPointer = sharpPtr;
+                *(std._Fac_node**)node = facetList;
+                *(std.locale.facet**)((byte*)node + 4) = n;
+                head = node;
                 flag = true;
             }
             else
             {
-                numPointer = null;
+                head = null;
                 flag = true;
             }
         }
@@ -1898,10 +1898,10 @@ internal partial class Module1
         {
             if (!flag)
             {
-                delete((void*)sharpPtr);
+                delete(node);
             }
         }
-        facetList = numPointer;
+        facetList = head;
     }
 
     [SpecialName]
@@ -1931,12 +1931,12 @@ internal partial class Module1
         // back inline first.
         if (_Built && 8u <= *(uint*)((byte*)n + 20))
         {
-            char* voidPointer = *(char**)n;
+            char* block = *(char**)n;
             if (0 < _Newsize)
             {
-                memcpy((void*)n, voidPointer, _Newsize << 1);
+                memcpy(n, block, _Newsize << 1);
             }
-            delete((void*)voidPointer);
+            delete(block);
         }
         *(int*)((byte*)n + 20) = 7;
         *(int*)((byte*)n + 16) = (int)_Newsize;
@@ -1986,7 +1986,7 @@ internal partial class Module1
 
     internal static unsafe uint GetAllocatorMaxSize(std.NativeNode* n)
     {
-        return 2147483647u;
+        return int.MaxValue;
     }
 
     [SecurityCritical, DebuggerStepThrough]
