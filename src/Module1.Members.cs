@@ -2,7 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using CrtImplementationDetails;
 
-// The members of Module1 that its other lines call and the first commit did not hold.
+// Module1's state for start and unload, its exit lists and lock handle, and the wide-string,
+// buffer, facet and output-panel members that Module1.cs calls.
 internal partial class Module1
 {
     internal static unsafe std._Fac_node* facetList;
@@ -68,24 +69,24 @@ internal partial class Module1
 
     internal static unsafe std.NativeHandle* AssignStringRange(std.NativeHandle* n, std.NativeHandle* _Right, uint _Roff, uint _Count)
     {
-        uint num = *(uint*)((byte*)_Right + 16) - _Roff;
-        if (_Count < num)
+        uint count = *(uint*)((byte*)_Right + 16) - _Roff;
+        if (_Count < count)
         {
-            num = _Count;
+            count = _Count;
         }
         uint capacity = *(uint*)((byte*)n + 20);
-        if (capacity < num)
+        if (capacity < count)
         {
-            char* block = AllocateChars(num + 1, null);
+            char* block = AllocateChars(count + 1, null);
             if (8u <= capacity)
             {
                 delete(*(void**)n);
             }
             *(char**)n = block;
-            *(uint*)((byte*)n + 20) = num;
+            *(uint*)((byte*)n + 20) = count;
         }
-        wmemmove(GetStringPointer(n), GetStringPointer(_Right) + _Roff, num);
-        SetStringLength(n, num);
+        wmemmove(GetStringPointer(n), GetStringPointer(_Right) + _Roff, count);
+        SetStringLength(n, count);
         return n;
     }
 
