@@ -771,23 +771,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int Utf8SequenceLength(sbyte* ptr)
     {
-        int num;
-        uint num1 = (byte)(*ptr);
-        if ((byte)(num1 & 192) != 192)
+        int length;
+        uint lead = (byte)(*ptr);
+        if ((byte)(lead & 192) != 192)
         {
             return 1;
         }
-        num = 1;
-        if ((byte)(num1 & 64) != 0)
+        length = 1;
+        if ((byte)(lead & 64) != 0)
         {
             do
             {
-                num = num + 1;
-                num1 = (byte)(num1 << 1);
+                length = length + 1;
+                lead = (byte)(lead << 1);
             }
-            while ((byte)(num1 & 64) != 0);
+            while ((byte)(lead & 64) != 0);
         }
-        return num;
+        return length;
     }
    
     [return: MarshalAs(UnmanagedType.U2)]
